@@ -100,7 +100,7 @@ namespace UPDATER
                 await Task.Delay(2000);
                 using (var client = new HttpClient())
                 {
-                    var response = await client.GetByteArrayAsync("https://updates.example/Alien-Loader/archive/refs/heads/main.zip");
+                    var response = await client.GetByteArrayAsync(Snake_UPDATER.Properties.Settings.Default.UpdateUrl);
                     File.WriteAllBytes(zipPath, response);
                 }
                 UpdateStatusLabel("Estrazione dei file di aggiornamento...", Color.Green);
