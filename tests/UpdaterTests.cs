@@ -178,6 +178,7 @@ namespace UPDATER.Tests
             Assert.Contains("404", status);
             Assert.EndsWith("|Red", status);
             Assert.False(File.Exists(Path.Combine(install, "AlienLoaderUpdate.zip")));
+            Assert.True(File.Exists(Path.Combine(install, "old.txt")) && File.Exists(Path.Combine(install, "Alien Loader.exe")));
         }
 
         [Fact]

@@ -53,6 +53,14 @@ namespace UPDATER
             await Task.Delay(2000);
             try
             {
+                // Scarica l'aggiornamento prima di eliminare i vecchi file
+                UpdateStatusLabel("Download dell'aggiornamento dal repository GitHub in corso...", Color.Green);
+                await Task.Delay(2000);
+                byte[] response;
+                using (var client = new HttpClient())
+                {
+                    response = await client.GetByteArrayAsync(Snake_UPDATER.Properties.Settings.Default.UpdateUrl);
+                }
                 UpdateStatusLabel("Pulizia dei vecchi file...", Color.Green);
                 await Task.Delay(2000);
                 var files = Directory.GetFiles(baseDirectory, "*", SearchOption.AllDirectories)
@@ -96,13 +104,7 @@ namespace UPDATER
                 UpdateStatusLabel("Pulizia completata.", Color.Green);
                 await Task.Delay(2000);
 
-                UpdateStatusLabel("Download dell'aggiornamento dal repository GitHub in corso...", Color.Green);
-                await Task.Delay(2000);
-                using (var client = new HttpClient())
-                {
-                    var response = await client.GetByteArrayAsync(Snake_UPDATER.Properties.Settings.Default.UpdateUrl);
-                    File.WriteAllBytes(zipPath, response);
-                }
+                File.WriteAllBytes(zipPath, response);
                 UpdateStatusLabel("Estrazione dei file di aggiornamento...", Color.Green);
                 await Task.Delay(2000);
                 // Estrai il contenuto dello ZIP
