@@ -19,9 +19,9 @@ namespace UPDATER.Tests
     {
         string shown, status;
 
-        // Once the program's window shows, clicks the named button (or closes the window); closes it on a red
-        // status.
-        public void Watch(string button)
+        // Once the program's window shows, clicks the named button as often as asked (or closes the window);
+        // closes it on a red status.
+        public void Watch(string button, int clicks)
         {
             Application.Idle += (sender, e) =>
             {
@@ -41,7 +41,10 @@ namespace UPDATER.Tests
                     }
                     else
                     {
-                        ((Button)form.Controls[button]).PerformClick();
+                        for (int i = 0; i < clicks; i++)
+                        {
+                            ((Button)form.Controls[button]).PerformClick();
+                        }
                     }
                 }
                 else if (label.ForeColor == Color.Red)
@@ -84,18 +87,21 @@ namespace UPDATER.Tests
             Directory.Delete(root, true);
         }
 
-        string[] Run(string button, string updateUrl = "http://127.0.0.1:1/main.zip")
+        string[] Run(string button, string updateUrl = "http://127.0.0.1:1/main.zip", int clicks = 1)
         {
             string config = Path.Combine(updaterFolder, "UPDATER.exe.config");
             File.WriteAllText(config, Regex.Replace(File.ReadAllText(Path.Combine(built, "UPDATER.exe.config")), "<value>.*</value>", "<value>" + updateUrl + "</value>"));
             var domain = AppDomain.CreateDomain("installed updater", null, new AppDomainSetup { ApplicationBase = updaterFolder + Path.DirectorySeparatorChar, ConfigurationFile = config });
             var updater = (InstalledUpdater)domain.CreateInstanceFromAndUnwrap(typeof(InstalledUpdater).Assembly.Location, typeof(InstalledUpdater).FullName);
-            updater.Watch(button);
+            updater.Watch(button, clicks);
             domain.ExecuteAssembly(Path.Combine(updaterFolder, "UPDATER.exe"));
             return updater.Seen();
         }
 
-        // Serves the update archive at /main.zip and answers 404 elsewhere, for one request.
+        int requests;
+
+        // Serves the update archive at /main.zip and answers 404 elsewhere, counting requests; clicks the update
+        // button twice, as a double click does.
         string[] RunUpdate(string path)
         {
             var archive = new MemoryStream();
@@ -121,8 +127,9 @@ namespace UPDATER.Tests
             {
                 server.Prefixes.Add(url);
                 server.Start();
-                server.GetContextAsync().ContinueWith(request =>
+                void Serve() => server.GetContextAsync().ContinueWith(request =>
                 {
+                    Interlocked.Increment(ref requests);
                     var response = request.Result.Response;
                     if (request.Result.Request.Url.AbsolutePath == "/main.zip")
                     {
@@ -133,8 +140,10 @@ namespace UPDATER.Tests
                         response.StatusCode = 404;
                     }
                     response.Close();
+                    Serve();
                 }, TaskContinuationOptions.OnlyOnRanToCompletion);
-                return Run("btnUpdate", url + path);
+                Serve();
+                return Run("btnUpdate", url + path, 2);
             }
         }
 
@@ -167,6 +176,7 @@ namespace UPDATER.Tests
             Assert.False(File.Exists(Path.Combine(install, "AlienLoaderUpdate.zip")));
             Assert.False(Directory.Exists(Path.Combine(install, "Alien-Loader-main")));
             Assert.True(LoaderStarted());
+            Assert.Equal(1, requests);
         }
 
         [Fact]

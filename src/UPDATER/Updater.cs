@@ -38,7 +38,9 @@ namespace UPDATER
         private async void btnUpdate_Click(object sender, EventArgs e)
         {
             labelStatus.Visible = true;
+            btnUpdate.Enabled = false;
             await UpdateApplication();
+            btnUpdate.Enabled = true;
         }
 
         public async Task UpdateApplication()
