@@ -275,7 +275,7 @@ namespace UPDATER
             string loaderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Alien Loader.exe"); // Chemin d'accès à Alien Loader.exe
             try
             {
-                System.Diagnostics.Process.Start(loaderPath);
+                Process.Start(loaderPath);
             }
             catch (Exception ex)
             {
