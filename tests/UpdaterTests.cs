@@ -119,10 +119,10 @@ namespace UPDATER.Tests
                 Add("data/nested folder/nested.txt", Encoding.UTF8.GetBytes("nested"));
                 Add("SNAKE UPDATER/UPDATER.exe", Encoding.UTF8.GetBytes("archived updater"));
             }
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
             using (var server = new HttpListener())
             {
                 server.Prefixes.Add(url);
